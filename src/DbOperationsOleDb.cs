@@ -4,6 +4,16 @@ using JRO;
 
 namespace CyvaRia
 {
+	public class OleDbConnParam
+	{
+		public enum DbServerTypes { ACCESS };
+
+		public string database = "";
+		public string user = "";
+		public string password = "";
+		public DbServerTypes serverType = DbServerTypes.ACCESS;
+	}
+
 	public class DbOperationsOleDb : DbOperations
 	{
 		public DbOperationsOleDb()

@@ -69,10 +69,18 @@ namespace CyvaRia
 				return true;
 			}
 			// An open transaction is rolled back here, so uncommitted work is lost on disconnect
-			// or reconnect.
+			// or reconnect. A transaction the caller already finished is refused by the provider
+			// and only detached.
 			if (command.Transaction != null)
 			{
-				command.Transaction.Rollback();
+				try
+				{
+					command.Transaction.Rollback();
+				}
+				catch (InvalidOperationException)
+				{
+				}
+				command.Transaction = null;
 			}
 			// The command is detached before the provider cleanup so it no longer points at the
 			// closed connection.
@@ -785,9 +793,8 @@ namespace CyvaRia
 		}
 
 		/// <summary>
-		/// The query runs on the first MoveNext, not at the call. The reader is closed only after
-		/// it has been read to the end, so a caller that stops early leaves it open and blocks the
-		/// shared command.
+		/// The query runs on the first MoveNext, not at the call. The reader is closed when the
+		/// loop ends, also when the caller leaves it early.
 		/// </summary>
 		public System.Collections.IEnumerable Query(string query)
 		{
@@ -810,24 +817,27 @@ namespace CyvaRia
 			}
 			object val;
 			Dictionary<string, string> row;
-			while (r.Read())
+			try
 			{
-				row = new Dictionary<string, string>();
-				for (int i = 0; i < r.FieldCount; i++)
+				while (r.Read())
 				{
-					val = r.GetValue(i);
-					if (Convert.IsDBNull(val))
+					row = new Dictionary<string, string>();
+					for (int i = 0; i < r.FieldCount; i++)
 					{
-						row.Add(r.GetName(i), "");
+						val = r.GetValue(i);
+						if (Convert.IsDBNull(val))
+						{
+							row.Add(r.GetName(i), "");
+						}
+						else
+						{
+							row.Add(r.GetName(i), Convert.ToString(val));
+						}
 					}
-					else
-					{
-						row.Add(r.GetName(i), Convert.ToString(val));
-					}
+					yield return row;
 				}
-				yield return row;
 			}
-			if (r != null)
+			finally
 			{
 				r.Close();
 			}
@@ -865,7 +875,6 @@ namespace CyvaRia
 		public bool ExecuteList(string querys)
 		{
 			// The split is plain text, so a ';' inside a string literal also splits the statement.
-			// A trailing ';' leaves an empty last statement that is still executed.
 			return Execute(querys.Split(';'), true);
 		}
 		public bool Execute(string[] querys)
@@ -891,25 +900,30 @@ namespace CyvaRia
 			{
 				foreach (string query in querys)
 				{
+					// A blank statement, as after a trailing ';', is not sent.
+					if (query.Trim().Length == 0)
+					{
+						continue;
+					}
 					command.CommandText = query;
 					command.ExecuteNonQuery();
 				}
 				if (ownTransaction && transaction != null)
 				{
-					// After commit or rollback command.Transaction still refers to the finished
-					// transaction, which Disconnect will later try to roll back.
+					// The finished transaction is detached, so that later commands run on their own.
 					transaction.Commit();
+					command.Transaction = null;
 				}
 			}
 			catch (Exception xcp)
 			{
-				// ErrorHandler runs before the rollback, so when it rethrows, the rollback does
-				// not happen here and the transaction stays open on the command.
-				ErrorHandler(xcp);
+				// The rollback comes before ErrorHandler, which may rethrow.
 				if (ownTransaction && transaction != null)
 				{
 					transaction.Rollback();
+					command.Transaction = null;
 				}
+				ErrorHandler(xcp);
 				return false;
 			}
 			return true;

@@ -56,16 +56,14 @@ namespace CyvaRia
     public static string BuildConnectionString(PsqlConnParam param)
     {
       StringBuilder sb = new StringBuilder();
-      sb.AppendFormat("Server={0};Port={1};User Id={2};Password={3};Database={4};Encoding={5};SSL={6};Sslmode={7};SyncNotification={8}",
+      sb.AppendFormat("Server={0};Port={1};User Id={2};Password={3};Database={4};Encoding={5};Sslmode={6}",
         param.server,
         param.port,
         param.user,
         param.password,
         param.database,
         param.encoding,
-        (param.sslMode == PsqlConnParam.SSLMode.Disable ? "False" : "True"),
-        param.sslModeStrings[(int)param.sslMode],
-        (param.syncNotification ? "True" : "False"));
+        param.sslModeStrings[(int)param.sslMode]);
       return sb.ToString();
     }
 

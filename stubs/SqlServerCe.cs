@@ -52,7 +52,6 @@ namespace System.Data.SqlServerCe
 				if (File.Exists(connection.DataSource))
 					throw new IOException("The database file already exists: " + connection.DataSource);
 				connection.Open();
-				Run(connection, "VACUUM");
 			}
 		}
 

@@ -99,7 +99,8 @@ namespace CyvaRia
         /// </returns>
         public bool Load()
         {
-            return user.Load() && sys.Load();
+            // '&' rather than '&&': the system file is loaded even when the user file fails.
+            return user.Load() & sys.Load();
         }
 
         /// <summary>
@@ -112,7 +113,7 @@ namespace CyvaRia
             if (!user.ReadOnly)
                 ok = user.Save();
             if (!sys.ReadOnly)
-                ok = ok && sys.Save();
+                ok = sys.Save() && ok;
             return ok;
         }
 

@@ -265,7 +265,7 @@ namespace CyvaRia
 		[Obsolete]
 		public object QueryElement(string query, Type type)
 		{
-			object rs = new object();
+			object rs = null;
 			try
 			{
 				command.CommandText = query;
@@ -275,8 +275,7 @@ namespace CyvaRia
 			{
 				ErrorHandler(xcp);
 			}
-			// If ExecuteScalar throws and the error is not rethrown, rs stays the placeholder
-			// object, is not null, and fails the type check.
+			// If ExecuteScalar throws and the error is not rethrown, rs stays null.
 			if (rs == null || rs is DBNull)
 			{
 				return null;
@@ -307,7 +306,7 @@ namespace CyvaRia
 		/// <returns></returns>
 		public T QueryElement<T>(string query) where T : class
 		{
-			object rs = new object();
+			object rs = null;
 			try
 			{
 				command.CommandText = query;
@@ -349,7 +348,7 @@ namespace CyvaRia
 		/// <returns></returns>
 		public T QueryElement<T>(string query, T defaultForNull)
 		{
-			object rs = new object();
+			object rs = null;
 			try
 			{
 				command.CommandText = query;
@@ -359,9 +358,8 @@ namespace CyvaRia
 			{
 				ErrorHandler(xcp);
 			}
-			// A failed query leaves the placeholder object, which is not T, so the default is
-			// returned. With no rows, null is not T either, so the default is returned there as
-			// well.
+			// A failed query and a query with no rows both leave null, which is not T, so the
+			// default is returned.
 			if ((rs is DBNull) || (!(rs is T)))
 			{
 				return defaultForNull;
@@ -583,14 +581,13 @@ namespace CyvaRia
 						val = r.GetValue(i);
 						if (Convert.IsDBNull(val))
 						{
-							// Duplicate column names, as from a join without aliases, make Add
-							// throw; ErrorHandler then handles the error and the dictionary keeps
-							// only the columns read so far.
-							result.Add(r.GetName(i), "");
+							// Duplicate column names, as from a join without aliases, keep the
+							// value of the last such column.
+							result[r.GetName(i)] = "";
 						}
 						else
 						{
-							result.Add(r.GetName(i), Convert.ToString(val));
+							result[r.GetName(i)] = Convert.ToString(val);
 						}
 					}
 				}
@@ -648,16 +645,16 @@ namespace CyvaRia
 						val = r.GetValue(i);
 						if (Convert.IsDBNull(val))
 						{
-							result.Add(r.GetName(i), defaultForNull);
+							result[r.GetName(i)] = defaultForNull;
 						}
 						else if (val is T)
 						{
-							result.Add(r.GetName(i), (T)val);
+							result[r.GetName(i)] = (T)val;
 						}
 						else
 						{
 							ErrorHandler("Invalid conversion from " + val.GetType().ToString() + " to " + typeof(T).Name);
-							result.Add(r.GetName(i), defaultForNull);
+							result[r.GetName(i)] = defaultForNull;
 						}
 					}
 				}
@@ -707,11 +704,11 @@ namespace CyvaRia
 						val = r.GetValue(i);
 						if (Convert.IsDBNull(val))
 						{
-							row.Add(r.GetName(i), "");
+							row[r.GetName(i)] = "";
 						}
 						else
 						{
-							row.Add(r.GetName(i), Convert.ToString(val));
+							row[r.GetName(i)] = Convert.ToString(val);
 						}
 					}
 					result.Add(row);
@@ -763,16 +760,16 @@ namespace CyvaRia
 						val = r.GetValue(i);
 						if (Convert.IsDBNull(val))
 						{
-							row.Add(r.GetName(i), defaultForNull);
+							row[r.GetName(i)] = defaultForNull;
 						}
 						else if (val is T)
 						{
-							row.Add(r.GetName(i), (T)val);
+							row[r.GetName(i)] = (T)val;
 						}
 						else
 						{
 							ErrorHandler("Invalid conversion from " + val.GetType().ToString() + " to " + typeof(T).Name);
-							row.Add(r.GetName(i), defaultForNull);
+							row[r.GetName(i)] = defaultForNull;
 						}
 					}
 					result.Add(row);
@@ -827,11 +824,11 @@ namespace CyvaRia
 						val = r.GetValue(i);
 						if (Convert.IsDBNull(val))
 						{
-							row.Add(r.GetName(i), "");
+							row[r.GetName(i)] = "";
 						}
 						else
 						{
-							row.Add(r.GetName(i), Convert.ToString(val));
+							row[r.GetName(i)] = Convert.ToString(val);
 						}
 					}
 					yield return row;

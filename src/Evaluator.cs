@@ -2,6 +2,7 @@ using System;
 using System.CodeDom.Compiler;
 using System.Text;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Microsoft.CSharp;
 
 namespace CyvaRia
@@ -141,12 +142,16 @@ namespace CyvaRia
         /// </summary>
         /// <remarks>
         /// Use this method to evaluate numeric expressions, for example mathematical expressions.
+        /// Only numbers, arithmetic operators, parentheses, commas and members of Math are accepted,
+        /// so the text cannot run other code.
         /// </remarks>
         /// <param name="source">The numeric expression</param>
         public string EvaluateNumber(string source)
         {
             if (source == "")
                 return "0";
+            else if (!Regex.IsMatch(source, @"^([\s\d.,+\-*/%()]|Math\.\w+)*$"))
+                throw new ArgumentException("Not a numeric expression: " + source);
             else
                 return Evaluate(string.Format("return System.Convert.ToString({0});", source));
         }

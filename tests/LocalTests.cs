@@ -76,6 +76,8 @@ namespace BackEnd.Tests
 				Assert.Equal("0", evaluator.EvaluateNumber(""));
 				Assert.True(evaluator.Evaluate<bool>("bool", "return 1 < 2;"));
 				Assert.ThrowsAny<Exception>(() => evaluator.EvaluateNumber("2 +"));
+				Assert.Equal("3", evaluator.EvaluateNumber("Math.Sqrt(9)"));
+				Assert.Throws<ArgumentException>(() => evaluator.EvaluateNumber("DateTime.Now.Year"));
 
 				evaluator.Prepare("double", "return (double)x[0] * (double)x[1];");
 				Assert.Equal(6.0, evaluator.EvalPrepared<double>(new object[] { 2.0, 3.0 }));

@@ -32,6 +32,25 @@ namespace BackEnd.Tests
 		}
 
 		[Fact]
+		public void SystemFileIsLoadedAndSavedWhenTheUserFileIsInUse()
+		{
+			string relatPath = NewRelativePath();
+			string userPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), relatPath);
+			Directory.CreateDirectory(Path.GetDirectoryName(userPath));
+			Config2 config = new Config2(relatPath);
+			using (new FileStream(userPath, FileMode.Create, FileAccess.ReadWrite, FileShare.None))
+			{
+				Assert.False(config.Load());
+				Assert.True(config.Sys.IsLoaded);
+				config.Sys["Kept"] = relatPath;
+				Assert.False(config.Save());
+			}
+			Config sys = new Config();
+			Assert.True(sys.Load());
+			Assert.Equal(relatPath, sys["Kept"]);
+		}
+
+		[Fact]
 		public void IniRules()
 		{
 			string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ini");

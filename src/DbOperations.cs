@@ -1,4 +1,3 @@
-using CyvaRia;
 using System;
 using System.Collections.Generic;
 using System.Data;

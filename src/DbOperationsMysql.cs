@@ -1,4 +1,3 @@
-using CyvaRia;
 using System.Text;
 using MySql.Data.MySqlClient;
 

@@ -1,4 +1,3 @@
-using CyvaRia;
 using System.Data.OleDb;
 using JRO;
 

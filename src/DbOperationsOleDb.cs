@@ -127,15 +127,15 @@ namespace CyvaRia
 				string connectString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + path;
 				// The compacted copy is written beside the source, for example "a.mdb" gives
 				// "a.mdb_compacted", and the source keeps its password.
-				string connectString2 = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + path + "_compacted";
+				string compactedConnectString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + path + "_compacted";
 				if (password != "")
 				{
 					connectString += ";Jet OLEDB:Database Password=\"" + password + "\"";
-					connectString2 += ";Jet OLEDB:Database Password=\"" + password + "\"";
+					compactedConnectString += ";Jet OLEDB:Database Password=\"" + password + "\"";
 				}
 				//Compact DB
 				JetEngine jet = new JetEngineClass();
-				jet.CompactDatabase(connectString, connectString2);
+				jet.CompactDatabase(connectString, compactedConnectString);
 				//Replace the original database.
 				if (System.IO.File.Exists(path + "_big"))
 				{
@@ -163,9 +163,9 @@ namespace CyvaRia
 				string tableName = row["TABLE_NAME"].ToString();
 				sb.AppendFormat("\n{0}\n", tableName);
 				System.Data.DataTable fields = ((System.Data.OleDb.OleDbConnection)connection).GetOleDbSchemaTable(System.Data.OleDb.OleDbSchemaGuid.Columns, new object[] { null, null, tableName, null });
-				foreach (System.Data.DataRow row2 in fields.Rows)
+				foreach (System.Data.DataRow field in fields.Rows)
 				{
-					sb.AppendFormat("\t{0}\n", row2["COLUMN_NAME"]);
+					sb.AppendFormat("\t{0}\n", field["COLUMN_NAME"]);
 				}
 			}
 			return sb.ToString();

@@ -74,9 +74,9 @@ namespace CyvaRia
                 throw new Exception(errorsSb.ToString());
             }
 
-            Type binaryFunction = cr.CompiledAssembly.GetType(ClassName);
-            methodInfo = binaryFunction.GetMethod(methodName);
-            instance = Activator.CreateInstance(binaryFunction);
+            Type compiledClass = cr.CompiledAssembly.GetType(ClassName);
+            methodInfo = compiledClass.GetMethod(methodName);
+            instance = Activator.CreateInstance(compiledClass);
         }
 
         public T EvalPrepared<T>(object[] param)
@@ -118,10 +118,10 @@ namespace CyvaRia
                 throw new Exception(errorsSb.ToString());
             }
 
-            Type binaryFunction = cr.CompiledAssembly.GetType(ClassName);
-            MethodInfo methodInfo = binaryFunction.GetMethod(methodName);
+            Type compiledClass = cr.CompiledAssembly.GetType(ClassName);
+            MethodInfo methodInfo = compiledClass.GetMethod(methodName);
 
-            return (T)methodInfo.Invoke(Activator.CreateInstance(binaryFunction), null);
+            return (T)methodInfo.Invoke(Activator.CreateInstance(compiledClass), null);
         }
 
         /// <summary>
